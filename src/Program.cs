@@ -53,7 +53,7 @@ namespace ActiSyncCloser
 			try
 			{
 				// Attempt #1
-				new NamedPipe().ThreadStartClient(2000, NamedPipe.PipeCommand.Close);
+				bool closeSent = new NamedPipe().ThreadStartClient(2000, NamedPipe.PipeCommand.Close);
 
 				// Checked after the pipe request, whatever its outcome, so copies that ignored it
 				// are still found.
@@ -79,8 +79,13 @@ namespace ActiSyncCloser
 							
 						try
 						{
-							// Any failure to kill or wait ends the loop with -2, leaving later
+							// A copy that took the Close command is given time to shut down before it
+							// is killed. Any failure to kill or wait ends the loop with -2, leaving later
 							// copies running.
+							if (closeSent && process.WaitForExit(5000))
+							{
+								continue;
+							}
 							process.Kill();
 							process.WaitForExit();
 						}

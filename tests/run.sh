@@ -18,7 +18,7 @@ tool
 [[ $code = 0 && $out = *"communication pipe."* && $out = *"processes detected!"* ]]
 result $? "nothing running"
 
-dotnet "$tmp/stub/$name.dll" & stub=$!
+"$tmp/stub/$name" & stub=$!
 for i in {1..50}; do [ -S "${TMPDIR:-/tmp}/CoreFxPipe_actisync" ] && break; sleep 0.1; done
 tool
 gone $stub && [[ $st = 0 && $code = 0 ]]
