@@ -20,7 +20,7 @@ namespace ActiSyncCloser
 			/// Returns false only on a connect timeout; other pipe errors propagate to Main and
 			/// give -1.
 			/// </summary>
-			public bool ThreadStartClient(int timeoutMS, PipeCommand p)
+			public bool SendCommand(int timeoutMS, PipeCommand command)
 			{
 				try
 				{
@@ -32,7 +32,7 @@ namespace ActiSyncCloser
 							streamWriter.AutoFlush = true;
 							// Sends the command as its integer text, so Close goes out as the line
 							// "2".
-							streamWriter.WriteLine((int)p);
+							streamWriter.WriteLine((int)command);
 						}
 						namedPipeClientStream.Close();
 					}
@@ -53,7 +53,7 @@ namespace ActiSyncCloser
 			try
 			{
 				// Attempt #1
-				bool closeSent = new NamedPipe().ThreadStartClient(2000, NamedPipe.PipeCommand.Close);
+				bool closeSent = new NamedPipe().SendCommand(2000, NamedPipe.PipeCommand.Close);
 
 				// Checked after the pipe request, whatever its outcome, so copies that ignored it
 				// are still found.
