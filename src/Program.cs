@@ -99,9 +99,9 @@ namespace ActiSyncCloser
 				Console.WriteLine("ActiSync close successful.");
 				return 0;
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				Console.Write(ex2.ToString());
+				Console.Write(ex.ToString());
 				return -1;
 			}
 		}
